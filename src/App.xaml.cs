@@ -1,0 +1,4 @@
+namespace MultiWoWLauncher {
+    public partial class App : System.Windows.Application {
+    }
+}
