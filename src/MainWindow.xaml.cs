@@ -191,6 +191,11 @@ namespace MultiWoWLauncher
                     }
                 }
 
+                if (ClearCacheCheckBox.IsChecked == true)
+                {
+                    ClearWowCache(wowPath);
+                }
+
                 // Launch WoW executable
                 Process wowProcess = Process.Start(wowPath);
                 // Process.Start can return null when no new process was started. In that case the
