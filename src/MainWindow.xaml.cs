@@ -187,7 +187,7 @@ namespace MultiWoWLauncher
                     }
                     else
                     {
-                        return; // User cancelled
+                        return; // User cancelled, or the path could not be saved
                     }
                 }
 
@@ -215,8 +215,8 @@ namespace MultiWoWLauncher
         }
 
         /// <summary>
-        /// Returns true as soon as a file is picked, even if saving it failed, because
-        /// SaveWowPathToConfig reports errors itself and does not rethrow.
+        /// Returns true once a file is picked and its path saved. A failed save is reported by
+        /// SaveWowPathToConfig and returns false.
         /// </summary>
         private bool PromptForWowPath()
         {
@@ -252,8 +252,7 @@ namespace MultiWoWLauncher
 
             if (openFileDialog.ShowDialog() == true)
             {
-                SaveWowPathToConfig(openFileDialog.FileName);
-                return true;
+                return SaveWowPathToConfig(openFileDialog.FileName);
             }
 
             return false; // User cancelled
@@ -375,15 +374,14 @@ namespace MultiWoWLauncher
                 // cached value read before the save.
                 ConfigurationManager.RefreshSection("appSettings");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                // Errors stop here and are not rethrown, so callers carry on as if the save
+                // Passed on, so callers report the error and do not carry on as if the save
                 // worked.
-                MessageBox.Show($"Error saving setting to configuration: {ex.Message}",
-                    "Configuration Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                throw;
             }
         }
-        private void SaveWowPathToConfig(string wowExecutablePath)
+        private bool SaveWowPathToConfig(string wowExecutablePath)
         {
             try
             {
@@ -391,11 +389,13 @@ namespace MultiWoWLauncher
 
                 MessageBox.Show($"World of Warcraft path set successfully to:\n{wowExecutablePath}",
                     "Path Saved", MessageBoxButton.OK, MessageBoxImage.Information);
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show($"Error saving WoW path to configuration: {ex.Message}",
                     "Configuration Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return false;
             }
         }
         
