@@ -13,7 +13,7 @@ namespace MultiWoWLauncher
     public partial class MainWindow : Window
     {
         // Config keys
-        private const string WomPathKey = "WowExecutablePath";
+        private const string WowPathKey = "WowExecutablePath";
         public MainWindow()
         {
             InitializeComponent();
@@ -175,7 +175,7 @@ namespace MultiWoWLauncher
             try
             {
                 string wowPath = null;                
-                wowPath = ConfigurationManager.AppSettings[WomPathKey];
+                wowPath = ConfigurationManager.AppSettings[WowPathKey];
 
                 // Check if path is not set or file doesn't exist
                 if (string.IsNullOrEmpty(wowPath) || !File.Exists(wowPath))
@@ -183,7 +183,7 @@ namespace MultiWoWLauncher
                     if (PromptForWowPath())
                     {
                         // Re-read the path after user selection
-                        wowPath = ConfigurationManager.AppSettings[WomPathKey];
+                        wowPath = ConfigurationManager.AppSettings[WowPathKey];
                     }
                     else
                     {
@@ -385,7 +385,7 @@ namespace MultiWoWLauncher
         {
             try
             {
-                SaveSettingToConfig(WomPathKey, wowExecutablePath);
+                SaveSettingToConfig(WowPathKey, wowExecutablePath);
 
                 MessageBox.Show($"World of Warcraft path set successfully to:\n{wowExecutablePath}",
                     "Path Saved", MessageBoxButton.OK, MessageBoxImage.Information);
