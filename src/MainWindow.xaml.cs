@@ -265,10 +265,9 @@ namespace MultiWoWLauncher
             
             try
             { 
-                // An indeterminate state counts as false. The literal key must stay equal to
-                // ClearCacheKey, or the saved value will never be read back.
+                // An indeterminate state counts as false.
                 bool isChecked = ClearCacheCheckBox.IsChecked == true;
-                SaveSettingToConfig("ClearCache", isChecked.ToString());
+                SaveSettingToConfig(ClearCacheKey, isChecked.ToString());
             }
             catch (Exception ex)
             {
