@@ -174,8 +174,7 @@ namespace MultiWoWLauncher
         {
             try
             {
-                string wowPath = null;                
-                wowPath = ConfigurationManager.AppSettings[WowPathKey];
+                string wowPath = ConfigurationManager.AppSettings[WowPathKey];
 
                 // Check if path is not set or file doesn't exist
                 if (string.IsNullOrEmpty(wowPath) || !File.Exists(wowPath))
@@ -331,7 +330,7 @@ namespace MultiWoWLauncher
 
                 if (foundCache)
                 {
-                    MessageBox.Show($"World of Warcraft cache cleared successfully!", 
+                    MessageBox.Show("World of Warcraft cache cleared successfully!", 
                         "Cache Cleared", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 else
